@@ -829,10 +829,14 @@ namespace UISonicStudioSC
         #region Speaker Headphone Handling
         private void SpeakerHeadphonePopUpSpeakerButton_Click(object sender, RoutedEventArgs e)
         {
+            SpeakerHeadphonePopUpMainBorder.Visibility = Visibility.Collapsed;
+            SetOutputDevice(EAudioDeviceType.Speakers);
         }
 
         private void SpeakerHeadphonePopUpHeadphoneButton_Click(object sender, RoutedEventArgs e)
         {
+            SpeakerHeadphonePopUpMainBorder.Visibility = Visibility.Collapsed;
+            SetOutputDevice(EAudioDeviceType.Headphones);
         }
 
         private void MenuItemSpeakerHeadphoneSelectDevice_Click(object sender, RoutedEventArgs e)
