@@ -1,6 +1,6 @@
 // Stand-in for NahimicSettingsControlLib, the COM service of the effect engine that keeps its
-// profiles. This replacement keeps the profiles in memory for the process; the engine that would
-// write their setting values is not rebuilt.
+// profiles. This replacement keeps the profiles and their setting values in memory for the process;
+// the engine that would apply the values to the sound is not rebuilt.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,8 @@ namespace NahimicSettingsControlLib
 
     public enum ENahimicSetting
     {
-        ApplicationProfile
+        ApplicationProfile,
+        ProfileValue
     }
 
     [Flags]

@@ -1,9 +1,11 @@
 // Stand-in for NahimicSettingsWPFControls, the effect engine's own WPF controls. These are
 // code-only replacements: the profile controls work through the in-memory settings service of
-// NahimicSettingsControlLib, the volume, mute and meter controls through NAudio's Core Audio, and
-// the effect controls are plain WPF controls, since the engine behind them is not rebuilt.
+// NahimicSettingsControlLib, the volume, mute and meter controls through NAudio's Core Audio. The
+// sliders and on/off radios keep their values in the profile's store; the other effect controls
+// are plain WPF controls, since the engine behind them is not rebuilt.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -45,6 +47,7 @@ namespace NahimicSettingsWPFControls
         public ProfileComboBox()
         {
             NahimicSettingsControl.s_NahimicSettings.Changed += Settings_Changed;
+            ProfileValues.ValueWritten += profileId => SettingChanged?.Invoke(this, profileId, ENahimicSetting.ProfileValue);
             UpdateProfiles();
         }
 
@@ -147,6 +150,81 @@ namespace NahimicSettingsWPFControls
 
     public class ProfileResetButton : Button
     {
+        protected override void OnClick()
+        {
+            base.OnClick();
+            ProfileValues.Reset();
+        }
+    }
+
+    // Keeps the values of the effect controls in the store of the default application's profile,
+    // each under its control's Name, and reads them back whenever the settings service reports a
+    // change.
+    internal static class ProfileValues
+    {
+        private static readonly Dictionary<FrameworkElement, Action<string>> s_readers =
+            new Dictionary<FrameworkElement, Action<string>>();
+
+        // Raised while the values are read back, so that no change this makes, on a control or
+        // on the other radio of its pair, is written again.
+        private static bool s_bReading = false;
+
+        public static event Action<Guid> ValueWritten;
+
+        static ProfileValues()
+        {
+            NahimicSettingsControl.s_NahimicSettings.Changed += Settings_Changed;
+        }
+
+        // read is given the control's value in the profile, or null where it has none.
+        public static void Register(FrameworkElement control, Action<string> read)
+        {
+            s_readers[control] = read;
+        }
+
+        public static void Write(FrameworkElement control, string sValue)
+        {
+            if (s_bReading)
+            {
+                return;
+            }
+
+            Guid profileId;
+            OpenApplicationStore(out profileId).Values[control.Name] = sValue;
+            ValueWritten?.Invoke(profileId);
+        }
+
+        public static void Reset()
+        {
+            Guid profileId;
+            OpenApplicationStore(out profileId).Values.Clear();
+            NahimicSettingsControl.s_NahimicSettings.RaiseChanged();
+        }
+
+        private static void Settings_Changed(object sender, EventArgs e)
+        {
+            Guid profileId;
+            NSStore store = OpenApplicationStore(out profileId);
+
+            s_bReading = true;
+            foreach (KeyValuePair<FrameworkElement, Action<string>> reader in s_readers)
+            {
+                string sValue;
+                store.Values.TryGetValue(reader.Key.Name, out sValue);
+                reader.Value(sValue);
+            }
+            s_bReading = false;
+        }
+
+        private static NSStore OpenApplicationStore(out Guid profileId)
+        {
+            INSApplication application;
+            INSProfile profile;
+            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out application);
+            application.GetProfile(out profile);
+            profile.GetId(out profileId);
+            return ((NSProfile)profile).Store;
+        }
     }
 
     #endregion
@@ -162,15 +240,22 @@ namespace NahimicSettingsWPFControls
             get { return IsChecked == true; }
         }
 
+        public NahimicSettingsOnOffRadio()
+        {
+            ProfileValues.Register(this, sValue => IsChecked = sValue == bool.TrueString);
+        }
+
         protected override void OnChecked(RoutedEventArgs e)
         {
             base.OnChecked(e);
+            ProfileValues.Write(this, bool.TrueString);
             OnStateChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected override void OnUnchecked(RoutedEventArgs e)
         {
             base.OnUnchecked(e);
+            ProfileValues.Write(this, bool.FalseString);
             OnStateChanged?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -231,6 +316,17 @@ namespace NahimicSettingsWPFControls
 
     public class NahimicSettingsSlider : Slider
     {
+        public NahimicSettingsSlider()
+        {
+            ProfileValues.Register(this, sValue =>
+                Value = sValue != null ? double.Parse(sValue, CultureInfo.InvariantCulture) : Minimum);
+        }
+
+        protected override void OnValueChanged(double oldValue, double newValue)
+        {
+            base.OnValueChanged(oldValue, newValue);
+            ProfileValues.Write(this, newValue.ToString("R", CultureInfo.InvariantCulture));
+        }
     }
 
     public class EQPresetComboBox : ComboBox
