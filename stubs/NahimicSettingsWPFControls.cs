@@ -21,6 +21,17 @@ namespace NahimicSettingsWPFControls
     public static class NahimicSettingsControl
     {
         public static readonly NSSettings s_NahimicSettings = new NSSettings();
+
+        // The profile of the default application, the one the profile box shows.
+        internal static INSProfile OpenApplicationProfile(out Guid profileId)
+        {
+            INSApplication application;
+            INSProfile profile;
+            s_NahimicSettings.OpenDefaultApplication(out application);
+            application.GetProfile(out profile);
+            profile.GetId(out profileId);
+            return profile;
+        }
     }
 
     #region Profiles
@@ -63,12 +74,8 @@ namespace NahimicSettingsWPFControls
         {
             _bUpdating = true;
 
-            INSApplication application;
-            INSProfile applicationProfile;
             Guid applicationProfileId;
-            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out application);
-            application.GetProfile(out applicationProfile);
-            applicationProfile.GetId(out applicationProfileId);
+            NahimicSettingsControl.OpenApplicationProfile(out applicationProfileId);
 
             Items.Clear();
             int countOfProfiles;
@@ -138,12 +145,8 @@ namespace NahimicSettingsWPFControls
         // falls back to the first profile.
         public void DeleteProfile()
         {
-            INSApplication application;
-            INSProfile profile;
             Guid profileId;
-            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out application);
-            application.GetProfile(out profile);
-            profile.GetId(out profileId);
+            NahimicSettingsControl.OpenApplicationProfile(out profileId);
             NahimicSettingsControl.s_NahimicSettings.DeleteProfile(profileId);
         }
     }
@@ -218,12 +221,7 @@ namespace NahimicSettingsWPFControls
 
         private static NSStore OpenApplicationStore(out Guid profileId)
         {
-            INSApplication application;
-            INSProfile profile;
-            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out application);
-            application.GetProfile(out profile);
-            profile.GetId(out profileId);
-            return ((NSProfile)profile).Store;
+            return ((NSProfile)NahimicSettingsControl.OpenApplicationProfile(out profileId)).Store;
         }
     }
 
