@@ -996,11 +996,12 @@ namespace UISonicStudioSC
                 {
                     string wantedProfileName = System.IO.Path.GetFileNameWithoutExtension(filepath);
                     bool canBeDeleted = true;
+                    Guid foundProfileId = currentProfileId;
 
                     // An existing profile with the file's name is overwritten only with
                     // confirmation, and only when it can be deleted. Otherwise the current profile
                     // is duplicated, renamed, and the file is imported into the copy.
-                    if (IsProfilePresent(wantedProfileName, ref currentProfileId, ref canBeDeleted))
+                    if (IsProfilePresent(wantedProfileName, ref foundProfileId, ref canBeDeleted))
                     {
                         if (canBeDeleted)
                         {
@@ -1025,6 +1026,7 @@ namespace UISonicStudioSC
                             {
                                 INSProfile profileFound;
                                 INSStore currentStore;
+                                currentProfileId = foundProfileId;
 
                                 // CoCreate the current Profile
                                 NahimicSettingsControl.s_NahimicSettings.OpenProfile(currentProfileId, out profileFound);
@@ -1351,9 +1353,13 @@ namespace UISonicStudioSC
                 return;
             }
             BitDepth bitDepth = (BitDepth)BitDepthsComboBox.SelectedItem;
+            if (bitDepth == null)
+            {
+                return;
+            }
 
             // bitDepth is read from the bit-depth box, which the caller has just refreshed. If
-            // that box has no selection here, bitDepth is null and this line throws.
+            // that box has no selection here, the sample rates are left as they are.
             List<int> sampleRates = _audioFormatEnumerator != null ? _audioFormatEnumerator.GetSampleRates(channelConfig.ChannelCount, bitDepth.Depth) : new List<int>();
             List<SampleRate> values = new List<SampleRate>();
             SampleRate itemToSelect = null;
