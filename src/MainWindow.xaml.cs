@@ -468,8 +468,8 @@ namespace UISonicStudioSC
                         {
                             if (device.State == DeviceState.Disabled)
                             {
-                                AudioDeviceManagerCOM device_Manager = new AudioDeviceManagerCOMClass();
-                                device_Manager.SetDeviceState(device.ID, true);
+                                AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerCOMClass();
+                                audioDeviceManager.SetDeviceState(device.ID, true);
                             }
                             this.SetOutputDevice(device.Type);
 							bRevertToPrevious = false;
@@ -631,8 +631,8 @@ namespace UISonicStudioSC
                     bool bLoopbackEnabled;
                     try
                     {
-                        AudioDeviceManagerCOM samp2Manager = new AudioDeviceManagerCOMClass();
-                        samp2Manager.GetCaptureLoopbackState(sSelectedMicDeviceID, out bLoopbackEnabled);
+                        AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerCOMClass();
+                        audioDeviceManager.GetCaptureLoopbackState(sSelectedMicDeviceID, out bLoopbackEnabled);
                     }
                     catch (COMException)
                     {
@@ -695,8 +695,8 @@ namespace UISonicStudioSC
 
                 try
                 {
-                    AudioDeviceManagerCOM samp2Manager = new AudioDeviceManagerCOMClass();
-                    samp2Manager.SetCaptureLoopbackState(sSelectedMicDeviceID, true);
+                    AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerCOMClass();
+                    audioDeviceManager.SetCaptureLoopbackState(sSelectedMicDeviceID, true);
                 }
                 catch (COMException)
                 {
@@ -719,8 +719,8 @@ namespace UISonicStudioSC
 
                 try
                 {
-                    AudioDeviceManagerCOM samp2Manager = new AudioDeviceManagerCOMClass();
-                    samp2Manager.SetCaptureLoopbackState(sSelectedMicDeviceID, false);
+                    AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerCOMClass();
+                    audioDeviceManager.SetCaptureLoopbackState(sSelectedMicDeviceID, false);
                 }
                 catch (COMException)
                 {
@@ -794,8 +794,8 @@ namespace UISonicStudioSC
         {
             Control sender_control = (Control)sender;
             AudioDevice device = (AudioDevice)sender_control.DataContext;
-            AudioDeviceManagerCOM _deviceManager = new AudioDeviceManagerCOMClass();
-            _deviceManager.SetAsDefaultDevice(device.DataFlow, device.ID);
+            AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerCOMClass();
+            audioDeviceManager.SetAsDefaultDevice(device.DataFlow, device.ID);
         }
 
         private void MenuItemOutputLowImpedance_Click(object sender, RoutedEventArgs e)
