@@ -1409,10 +1409,8 @@ namespace UISonicStudioSC
             List<BitDepth> values = new List<BitDepth>();
             BitDepth itemToSelect = null;
 
-            var enumerator = bitDepths.GetEnumerator();
-            while (enumerator.MoveNext())
+            foreach (var bitDepthSupported in bitDepths)
             {
-                var bitDepthSupported = enumerator.Current;
                 BitDepth item = new BitDepth(bitDepthSupported);
 
                 values.Add(item);
