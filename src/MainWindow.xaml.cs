@@ -92,7 +92,7 @@ namespace UISonicStudioSC
             _mmDeviceNotification = new MMDeviceNotification(this);
             _mmDeviceEnumerator = new MMDeviceEnumerator();
             MMDevice defaultRenderDevice = _mmDeviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, NAudio.CoreAudioApi.Role.Multimedia);
-            _sDefaultRenderDeviceID = defaultRenderDevice.ID; defaultRenderDevice = null;
+            _sDefaultRenderDeviceID = defaultRenderDevice.ID;
             _mmDeviceEnumerator.RegisterEndpointNotificationCallback(_mmDeviceNotification);
 
             InitializeSonicRadar();
@@ -575,8 +575,6 @@ namespace UISonicStudioSC
             {
                 ChooseDefaultDevice(DataFlow.Render, _sDefaultRenderDeviceID);
             }
-
-            device = null;
         }
 
         public void UpdateAudioDeviceData(DataFlow dataFlow)
@@ -1595,12 +1593,8 @@ namespace UISonicStudioSC
                             GlobalVUMeterRR.AudioMeterInformations = audioMeterInformations;
                             GlobalVUMeterSL.AudioMeterInformations = audioMeterInformations;
                             GlobalVUMeterSR.AudioMeterInformations = audioMeterInformations;
-
-                            audioMeterInformations = null;
                         }
-                        defaultDevice = null;
                     }
-                    enumerator = null;
                 }
             }
             catch (COMException)
